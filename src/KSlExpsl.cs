@@ -79,32 +79,19 @@ namespace KSlExpslBD
             {
                 throw new COMException(FaultEx.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException CommEx)
             {
-                // A dropped session is followed by a new channel and login, then the same update
-                // is sent once more. If the first attempt reached the server before the connection
-                // dropped, the delta can be applied twice. A second failure is not wrapped and
-                // escapes as a raw .NET exception.
+                // A dropped session is followed by a new channel and login, but the update is not
+                // sent again: the first attempt may have reached the server before the connection
+                // dropped, and a second one would apply the delta twice.
                 InicializaServer();
-                userResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (userResult == null)
-                    return System.DBNull.Value;
-
-                return userResult;
-
+                throw new COMException(CommEx.GetType().FullName + this.Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException Toex)
             {
-                // A timeout is retried in the same way. Reads and some other calls below turn a
-                // timeout straight into the inactivity message instead.
+                // A timeout is handled in the same way.
                 InicializaServer();
-                userResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (userResult == null)
-                    return System.DBNull.Value;
-
-                return userResult;
+                throw new COMException(Toex.GetType().FullName + this.Message);
             }
             catch (Exception e)
             {
@@ -301,8 +288,8 @@ namespace KSlExpslBD
 
             try
             {
-                // Unlike the other AS_ calls, this one is never retried after a dropped
-                // connection. A communication error becomes a COMException at once.
+                // Unlike the other AS_ calls, this one neither logs in again nor is retried after
+                // a dropped connection. A communication error becomes a COMException at once.
                 com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException FaultEx)
@@ -557,28 +544,17 @@ namespace KSlExpslBD
             {
                 throw new COMException(FaultEx.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException CommEx)
             {
-                // The SQL is sent again after a reconnect. If the first attempt ran before the
-                // drop, the statement can run twice. Failures during this retry are not wrapped.
+                // The session is rebuilt, but the SQL is not sent again: if the first attempt ran
+                // before the drop, the statement would run twice.
                 InicializaServer();
-                object[] arrInput = (object[])pDataIN;
-                object[] out_table;
-                int filasModif;
-                filasModif = com.EjecutarSQL(arrInput, out out_table, out pStError);
-                pDataOUT = out_table;
-                return filasModif;
-
+                throw new COMException(CommEx.GetType().FullName + "  " + Message);
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException Toex)
             {
                 InicializaServer();
-                object[] arrInput = (object[])pDataIN;
-                object[] out_table;
-                int filasModif;
-                filasModif = com.EjecutarSQL(arrInput, out out_table, out pStError);
-                pDataOUT = out_table;
-                return filasModif;
+                throw new COMException(Toex.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -267,19 +267,34 @@ namespace KSlExpslBD.Tests
         }
 
         [Fact]
-        public void DroppedSession_RetriesReadsAndSqlButNotGeneric()
+        public void DroppedSession_RetriesReadsButNotGeneric()
         {
             using (KSlExpsl records = Login("T_DROPPED"))
-            using (KSlExpsl sql = Login())
             using (KSlExpsl generic = Login())
             {
                 RestartHost();
                 object parameters = DBNull.Value;
                 Assert.Equal("ID\tNOMBRE\n1\tAna\n2\tLuis", GetRecords(records, "T_DROPPED", "", ref parameters));
-                Assert.Equal(new object[] { "N", "1" }, Sql(sql, "SELECT 1 AS N"));
                 object dataOut;
                 COMException e = Assert.Throws<COMException>(() => generic.Generic(new object[] { "a" }, out dataOut));
                 Assert.Contains("El tiempo de inactividad ha sido superado", e.Message);
+            }
+        }
+
+        [Fact]
+        public void DroppedSession_UpdatesAndSqlAreNotSentAgain()
+        {
+            using (KSlExpsl server = Login("T_ONCE"))
+            {
+                int errorCount;
+                object ownerData = null;
+                object dataOut;
+                string error;
+                RestartHost();
+                Assert.Throws<COMException>(() => server.AS_ApplyUpdates("T_ONCE", "NOMBRE\nEva", -1, out errorCount, ref ownerData));
+                RestartHost();
+                Assert.Throws<COMException>(() => server.EjecutarSQL(new object[] { "INSERT INTO T_ONCE (NOMBRE) VALUES ('Eva')" }, out dataOut, out error));
+                Assert.Equal(new object[] { "N", "2" }, Sql(server, "SELECT count(*) AS N FROM T_ONCE"));
             }
         }
 

@@ -28,8 +28,8 @@ namespace KSlExpslBD
 
 
         /// <summary>
-        /// Used by the retrying catch blocks. It throws a COMException carrying the service's error
-        /// text when the re-login is refused.
+        /// Used by the catch blocks of a dropped session. It throws a COMException carrying the
+        /// service's error text when the re-login is refused or does not reach the service.
         /// </summary>
         private void InicializaServer()
         {
@@ -37,10 +37,9 @@ namespace KSlExpslBD
             // replays the login with the input of the last ProgramLogin call. If neither has been
             // called, the stored values are null and the reconnect runs with them.
             Set_Appserver(g_valueA, g_valueB);
-            // Only a result of 1 counts as a failed re-login here. When ProgramLogin itself meets
-            // a communication error or a timeout it returns 0, so this check passes and the
-            // retried call goes on over a channel that may still be down.
-            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1)
+            // When ProgramLogin itself meets a communication error or a timeout it returns 0 with
+            // the message in its error text, so the text counts as a failed re-login as well.
+            if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1 || !string.IsNullOrEmpty(g_Txterror))
             {
                 throw new COMException(g_Txterror);
             }

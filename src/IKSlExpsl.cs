@@ -14,7 +14,7 @@ namespace KSlExpslBD
         /// <summary>
         /// Must be called before any other member, because the channel is created only here.
         /// </summary>
-        void Set_Appserver(String valueA, String valueB);
+        void Set_Appserver(String host, String port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 

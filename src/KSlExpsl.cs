@@ -17,8 +17,8 @@ namespace KSlExpslBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
@@ -36,7 +36,7 @@ namespace KSlExpslBD
             // Reconnects with the endpoint values stored by the last Set_Appserver call, then
             // replays the login with the input of the last ProgramLogin call. If neither has been
             // called, the stored values are null and the reconnect runs with them.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // When ProgramLogin itself meets a communication error or a timeout it returns 0 with
             // the message in its error text, so the text counts as a failed re-login as well.
             if (this.ProgramLogin(this.g_data_in, out this.g_data_out, out this.g_Txterror) == 1 || !string.IsNullOrEmpty(g_Txterror))
@@ -45,16 +45,16 @@ namespace KSlExpslBD
             }
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String host, String port)
         {
             // These values are kept so that InicializaServer can rebuild the channel after a
             // dropped connection.
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             // Each call creates a new channel and replaces the old one without closing it. Only
             // the channel held at Dispose time is closed or aborted.
-            com = new ServiceWrapper<IKactusService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IKactusService>(host, port).Channel;
         }
 
         #region AppServer

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Net.NetworkInformation;
 using System.ServiceModel;
 using KSlExpslBD.ServiceReference;
 using KactusDiscovery;

@@ -119,7 +119,7 @@ namespace KSlExpslBD
 
             // The service contract needs object[]. A single non-array value, including null, is
             // sent as a one-element array.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 inParams = (object[])Params;
             }
@@ -478,8 +478,7 @@ namespace KSlExpslBD
             try
             {
                 object[] arrInput = (object[])pDataIN;
-                int nFilas = com.GenerarRMT(arrInput);
-                return nFilas;
+                return com.GenerarRMT(arrInput);
             }
             catch (System.ServiceModel.FaultException FaultEx)
             {

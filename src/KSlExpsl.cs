@@ -622,7 +622,7 @@ namespace KSlExpslBD
 
 
         /// <summary>
-        /// This handler is empty and is not attached to the channel anywhere shown here.
+        /// This handler is empty and is attached to no channel.
         /// </summary>
         private void OnChannelFaulted(object sender, EventArgs e)
         {
